@@ -218,7 +218,7 @@ public class Form1 : Form
             ResumeLayout(false);
             PerformLayout();
         }
-    public bool _noise;
+    public bool loadingUnit;
     public byte clickID;
     public byte btnT;
     public byte btnL;
@@ -252,9 +252,9 @@ public class Form1 : Form
         autoconnect = Settings.Default.setAuto;
         tbIP.Text = Settings.Default.setIP;
         tbPort.Text = Settings.Default.setPort;
-        // The noise flag suppresses the unit-change log line while the saved unit is put into the
+        // loadingUnit suppresses the unit-change log line while the saved unit is put into the
         // combo box, which fires its change handler.
-        _noise = true;
+        loadingUnit = true;
         if (Settings.Default.setMetric)
         {
             comboBox1.SelectedItem = "km";
@@ -263,7 +263,7 @@ public class Form1 : Form
         {
             comboBox1.SelectedItem = "m";
         }
-        _noise = false;
+        loadingUnit = false;
 
 
         textLog("Not connected");
@@ -575,7 +575,7 @@ public class Form1 : Form
             m = m + "m";
         }
         lblDistanceLap.Text = dist;
-        if (!_noise)
+        if (!loadingUnit)
         {
             textLog("Unit change - last lap: " + dist + m);
         }
