@@ -26,9 +26,9 @@ public class Form1 : Form
     private ListBox lbOutput;
     private Label lblDistanceTotal;
     private Label lblDistanceLap;
-    private Label label2;
+    private Label lblLastLap;
     private Button btnReset;
-    private ComboBox comboBox1;
+    private ComboBox cbUnit;
     private Button btnSettings;
 
     protected override void Dispose(bool disposing)
@@ -53,9 +53,9 @@ public class Form1 : Form
             lbOutput = new ListBox();
             lblDistanceTotal = new Label();
             lblDistanceLap = new Label();
-            label2 = new Label();
+            lblLastLap = new Label();
             btnReset = new Button();
-            comboBox1 = new ComboBox();
+            cbUnit = new ComboBox();
             btnSettings = new Button();
             SuspendLayout();
             // 
@@ -149,14 +149,14 @@ public class Form1 : Form
             lblDistanceLap.TabIndex = 9;
             lblDistanceLap.Text = "999.999";
             // 
-            // label2
+            // lblLastLap
             // 
-            label2.AutoSize = true;
-            label2.Location = new Point(165, 33);
-            label2.Name = "label2";
-            label2.Size = new Size(53, 15);
-            label2.TabIndex = 11;
-            label2.Text = "Last Lap:";
+            lblLastLap.AutoSize = true;
+            lblLastLap.Location = new Point(165, 33);
+            lblLastLap.Name = "lblLastLap";
+            lblLastLap.Size = new Size(53, 15);
+            lblLastLap.TabIndex = 11;
+            lblLastLap.Text = "Last Lap:";
             // 
             // btnReset
             // 
@@ -168,17 +168,17 @@ public class Form1 : Form
             btnReset.UseVisualStyleBackColor = true;
             btnReset.Click += btnReset_Click;
             // 
-            // comboBox1
+            // cbUnit
             // 
-            comboBox1.FormattingEnabled = true;
-            comboBox1.Items.AddRange(new object[] { "km", "m" });
-            comboBox1.Location = new Point(291, 29);
-            comboBox1.MaxDropDownItems = 2;
-            comboBox1.Name = "comboBox1";
-            comboBox1.Size = new Size(40, 23);
-            comboBox1.TabIndex = 13;
-            comboBox1.Text = "km";
-            comboBox1.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
+            cbUnit.FormattingEnabled = true;
+            cbUnit.Items.AddRange(new object[] { "km", "m" });
+            cbUnit.Location = new Point(291, 29);
+            cbUnit.MaxDropDownItems = 2;
+            cbUnit.Name = "cbUnit";
+            cbUnit.Size = new Size(40, 23);
+            cbUnit.TabIndex = 13;
+            cbUnit.Text = "km";
+            cbUnit.SelectedIndexChanged += cbUnit_SelectedIndexChanged;
             // 
             // btnSettings
             // 
@@ -196,9 +196,9 @@ public class Form1 : Form
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(407, 123);
             Controls.Add(btnSettings);
-            Controls.Add(comboBox1);
+            Controls.Add(cbUnit);
             Controls.Add(btnReset);
-            Controls.Add(label2);
+            Controls.Add(lblLastLap);
             Controls.Add(lblDistanceLap);
             Controls.Add(lblDistanceTotal);
             Controls.Add(lbOutput);
@@ -257,11 +257,11 @@ public class Form1 : Form
         loadingUnit = true;
         if (Settings.Default.setMetric)
         {
-            comboBox1.SelectedItem = "km";
+            cbUnit.SelectedItem = "km";
         }
         else
         {
-            comboBox1.SelectedItem = "m";
+            cbUnit.SelectedItem = "m";
         }
         loadingUnit = false;
 
@@ -545,9 +545,9 @@ public class Form1 : Form
         insim.Send(packet);
     }
 
-    private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+    private void cbUnit_SelectedIndexChanged(object sender, EventArgs e)
     {
-        string val = comboBox1.SelectedItem.ToString();
+        string val = cbUnit.SelectedItem.ToString();
         if(val == "m") {
             metric = false;
         }

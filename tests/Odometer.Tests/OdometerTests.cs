@@ -88,7 +88,7 @@ public class OdometerTests : IDisposable
         Start();
         Assert.Equal("localhost", Find("tbIP").Text);
         Assert.Equal(host.Port.ToString(), Find("tbPort").Text);
-        Assert.Equal("m", Find("comboBox1").Text);
+        Assert.Equal("m", Find("cbUnit").Text);
         Assert.True(Logged("Not connected"));
         Assert.True(Logged($"Connected to {host.Port} @ localhost"));
         WaitFor(() => Got("IS_ISI Admin= Flags=36 Interval=100"));
@@ -252,7 +252,7 @@ public class OdometerTests : IDisposable
         Drive(3218);
         host.Command("lap 3");
         WaitFor(() => Logged("Lap 3.218km"));
-        ((ComboBox)Find("comboBox1")).SelectedItem = "m";
+        ((ComboBox)Find("cbUnit")).SelectedItem = "m";
         Assert.True(Logged("Unit change - last lap: 2.000m"));
         Assert.Equal("2.000", Find("lblDistanceTotal").Text);
         Assert.Equal("2.000", Find("lblDistanceLap").Text);
